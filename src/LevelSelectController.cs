@@ -158,6 +158,13 @@ public class LevelSelectController : MonoBehaviour {
 	}
 
 
+	public void PushStartButton() {
+		sm.PlaySE(0);
+
+		dm.isLevelSelect = true;
+		dm.isTitle = false;
+	}
+
 	public void PushHomeButton() {
 		sm.PlaySE(1);
 

@@ -608,6 +608,12 @@ namespace UnityEngine
 
         public static void AddScene(string name, Action build) { scenes[name] = build; }
 
+        // アプリがバックグラウンドへ(true)/復帰(false)
+        public static void ApplicationPause(bool pause)
+        {
+            foreach (MonoBehaviour mb in Behaviours()) Call(mb, "OnApplicationPause", pause);
+        }
+
         public static void LoadScene(string name)
         {
             sNextScene = null;

@@ -10,8 +10,8 @@ public class DataManagerTests : World
         string map;
         int angle, star2, star3;
         dm.iCurrentLevel = 2;
-        Assert.Equal(7, dm.GetMapData(out map, out angle, out star2, out star3));
-        Assert.Equal(new object[] { 1, 40, 20, 49, "1111111" }, new object[] { angle, star2, star3, map.Length, map.Substring(0, 7) });
+        Assert.Equal(9, dm.GetMapData(out map, out angle, out star2, out star3));
+        Assert.Equal(new object[] { 1, 36, 18, 81, "1S000100" }, new object[] { angle, star2, star3, map.Length, map.Substring(9, 8) });
 
         dm.dailyDataMng.SetDailyMazeDataForLoadGame("2026-12-01|3|2,50,25,1S1101G11");
         dm.isDailyMode = true;
@@ -24,19 +24,20 @@ public class DataManagerTests : World
     public void ClearOpenStageKeepsTheBestAndOpensTheNext()
     {
         DataManager dm = MakeDataManager();
-        Assert.Equal("0-", dm.GetALLResult());
+        Assert.Equal("0---------", dm.GetALLResult());
         dm.ClearOpenStage(1, 2);
-        Assert.Equal("20", dm.GetALLResult());
+        Assert.Equal("20--------", dm.GetALLResult());
         dm.ClearOpenStage(1, 1);
         dm.ClearOpenStage(2, 3);
-        Assert.Equal("23", dm.GetALLResult());
+        dm.ClearOpenStage(10, 1);
+        Assert.Equal("230------1", dm.GetALLResult());
 
         dm.isDailyMode = true;
         dm.ClearOpenStage(261201, 2);
         dm.ClearOpenStage(261201, 1);
         dm.ClearOpenStage(261202, 3);
         Assert.Equal(5, dm.GetTotalStarsInDailyMaze());
-        Assert.Equal("23", dm.GetALLResult());
+        Assert.Equal("230------1", dm.GetALLResult());
     }
 
     [Fact]

@@ -35,3 +35,33 @@ public class World : IDisposable
         return dm;
     }
 }
+
+// host/ の画面とコマンドで遊ぶ
+public class Play : World
+{
+    // 設定画面はないので prefs ファイルに書いてから起動する
+    protected static string Boot(params string[] prefs)
+    {
+        for (int i = 0; i < prefs.Length; i += 2) PlayerPrefs.SetString(prefs[i], prefs[i + 1]);
+        Host.Start();
+        return Host.Screen();
+    }
+
+    // "tap*3;swipe left" のように続けて打つ。最後の画面を返す
+    protected static string Do(string commands)
+    {
+        string screen = null;
+        foreach (string c in commands.Split(';'))
+        {
+            string[] r = c.Split('*');
+            for (int i = 0; i < (r.Length > 1 ? int.Parse(r[1]) : 1); i++) screen = Host.Command(r[0]);
+        }
+        return screen;
+    }
+
+    protected static string Level(int n)
+    {
+        Boot("Result", "0000000000");
+        return Do("start;level " + n);
+    }
+}

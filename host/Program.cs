@@ -42,6 +42,10 @@ public static class Host
             case "start": Click("ButtonStart"); break;
             case "level": Click("ButtonLevel-" + w[1] + "/Button"); break;
             case "home": Click("ButtonHome"); break;
+            case "daily": Click("ButtonDaily"); break;
+            case "year": Click(w[1]); break;
+            case "day": Click(w[1]); break;
+            case "dailyhome": Click("ButtonDailyHome"); break;
             case "tap": EasyTouch.Touch(w.Length < 3 ? centre : new Vector2(float.Parse(w[1]), float.Parse(w[2])), w.Length < 3 ? centre : new Vector2(float.Parse(w[1]), float.Parse(w[2])), TAP_SECONDS); break;
             case "hold": EasyTouch.Touch(centre, centre, float.Parse(w[1])); break;
             case "swipe":
@@ -68,13 +72,15 @@ public static class Host
         return Screen();
     }
 
-    // 表示中のボタンを押す(NGUI は OnClick、uGUI は onClick)
+    // 表示中のボタンを名前か文字で押す(NGUI は OnClick、uGUI は onClick)
     static void Click(string path)
     {
         string[] names = path.Split('/');
         foreach (GameObject go in Engine.Objects)
         {
-            if (go.name != names[0] || !go.activeInHierarchy) continue;
+            Text text = go.GetComponentInChildren<Text>();
+            bool bText = text != null && go.GetComponent<Button>() != null && (text.text == path || text.text.StartsWith(path + " "));
+            if ((go.name != names[0] && !bText) || !go.activeInHierarchy) continue;
             GameObject target = names.Length > 1 ? go.transform.FindChild(names[1]).gameObject : go;
             if (target.GetComponent<UIButton>() != null) target.SendMessage("OnClick");
             else if (target.GetComponent<Button>() != null) target.GetComponent<Button>().onClick.Invoke();
@@ -92,7 +98,11 @@ public static class Host
     // アニメーションが終わるまでフレームを進める
     static void Settle()
     {
-        for (int i = 0; i < 1800 && (i < 2 || Busy()); i++) Engine.Step();
+        for (int i = 0, idle = 0; i < 1800 && idle < 2; i++)
+        {
+            Engine.Step();
+            idle = Busy() ? 0 : idle + 1;
+        }
     }
 
     static bool Busy()
@@ -138,6 +148,7 @@ public static class Host
         }
         if (label != null && label.alpha > 0 && label.text != string.Empty) sb.Append(go.name + ": " + label.text + "\n");
         if (text != null && text.text != string.Empty) sb.Append(go.name + ": " + text.text + "\n");
+        if (go.GetComponent<RawImage>() != null) sb.Append("image: " + go.name + "\n");
         if (sprite != null && (sprite.spriteName == "Star" || sprite.spriteName == "TBox") && sprite.alpha > 0) sb.Append(go.name + "\n");
         if (go.transform.parent != null && go.transform.parent.name.StartsWith("ItemPanel")) sb.Append("item: " + go.name + " (" + sprite.spriteName + ")\n");
         else if (button != null) sb.Append("[" + go.name + (button.isEnabled ? "" : " off") + "]\n");

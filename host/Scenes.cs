@@ -69,6 +69,27 @@ public static class Scenes
         lsc.objNGUILabelTotalStars = total.gameObject;
         Button("ButtonStart", title.transform, lsc.PushStartButton);
         Button("ButtonHome", level.transform, lsc.PushHomeButton);
+
+        // デイリー迷路の選択(uGUI)
+        DailyMazeSelect daily = Make("DailyMazeSelect", ui).AddComponent<DailyMazeSelect>();
+        Button("ButtonDaily", title.transform, daily.Show);
+        daily.textNextRelease = Text("TextNextRelease", daily.transform, string.Empty);
+        daily.textTotalStars = Text("TextTotalStars", daily.transform, string.Empty);
+        daily.objLoading = Text("Loading", daily.transform, "Loading...").gameObject;
+        daily.objError = Text("Error", daily.transform, "Could not load the daily mazes").gameObject;
+        daily.scrollContentForYears = Make("Years", daily.transform);
+        daily.scrollContentForLevels = Make("Levels", daily.transform);
+        daily.prefabYearButton = Prefab("ButtonYear");
+        daily.prefabYearButton.AddComponent<Button>();
+        Text("Year", daily.prefabYearButton.transform, string.Empty);
+        Make("ImageBar", daily.prefabYearButton.transform).AddComponent<RawImage>();
+        daily.prefabDailyLevelButton = Prefab("ButtonDailyLevel");
+        daily.prefabDailyLevelButton.AddComponent<ButtonDailyLevel>();
+        daily.prefabDailyLevelButton.AddComponent<Button>();
+        Text("Day", daily.prefabDailyLevelButton.transform, string.Empty);
+        Button home = Make("ButtonDailyHome", daily.transform).AddComponent<Button>();
+        home.onClick.AddListener(daily.OnClickHomeButton);
+        Text("Label", home.transform, "Home");
         End();
     }
 
@@ -279,6 +300,13 @@ public static class Scenes
         UILabel label = Make(name, parent).AddComponent<UILabel>();
         label.text = text;
         return label;
+    }
+
+    static Text Text(string name, Transform parent, string text)
+    {
+        Text t = Make(name, parent).AddComponent<Text>();
+        t.text = text;
+        return t;
     }
 
     static UISprite Sprite(string name, Transform parent, string sprite)

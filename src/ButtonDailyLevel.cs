@@ -10,7 +10,7 @@ public class ButtonDailyLevel : MonoBehaviour
         iId = id;
 
         Text text = GetComponentInChildren<Text>();
-        text.text = releaseDate + "  " + numOfGrid + "x" + numOfGrid;
+        text.text = id + " " + releaseDate + " " + numOfGrid + "x" + numOfGrid;
 
         Button button = GetComponent<Button>();
         button.onClick.AddListener(PushButton);

@@ -78,6 +78,7 @@ public class DailyMazeSelect : MonoBehaviour
         DataManager dataMng = DataManager.Instance;
 
         textTotalStars.text = dataMng.GetTotalStarsInDailyMaze().ToString("#,0");
+        textNextRelease.text = dataMng.dailyDataMng.NextReleaseDate();
 
         // 年ボタンを作る
         foreach (Transform child in scrollContentForYears.transform)

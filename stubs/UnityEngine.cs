@@ -572,11 +572,12 @@ namespace UnityEngine
 
         public WWW(string url) { task = client.GetAsync(url); }
 
+        // フレームが実時間より速く進むので、次のフレームで応答を待ち切る
         public bool isDone
         {
             get
             {
-                if (!task.IsCompleted) return false;
+                ((IAsyncResult)task).AsyncWaitHandle.WaitOne();
                 if (sText == null && sError == null)
                 {
                     if (task.IsFaulted || task.IsCanceled) sError = task.Exception == null ? "timeout" : task.Exception.GetBaseException().Message;

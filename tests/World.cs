@@ -16,7 +16,7 @@ public class World : IDisposable
         Engine.Reset();
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         Engine.Reset();
         File.Delete(sPrefs);

@@ -1776,12 +1776,13 @@ public class GameController : MonoBehaviour
 
   private void MakeWarp(float fX, float fZ, Vector3 rotetion, string key)
   {
-	  int idx = 0;
+	  int idx = "pqr".IndexOf(key);
     GameObject objWarp = Instantiate(prefabSetWarp[idx]) as GameObject;
     objWarp.transform.parent = objMazeBase.transform;
     objWarp.transform.localPosition = new Vector3(fX, dm.BLOCK_SIZE_2, fZ);
-    objWarp.transform.localRotation = objPlayer.transform.localRotation;
-    objSetFlags.Add("p", objWarp);
+    objWarp.transform.localEulerAngles = rotetion;
+    objWarp.name = "SetFlag" + key;
+    objSetFlags.Add(key, objWarp);
   }
 
   private void MakeWarpp()

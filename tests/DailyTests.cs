@@ -78,4 +78,18 @@ public class DailyTests : Play
         Assert.Contains("Error: Could not load the daily mazes", s);
         Assert.True(DataManager.Instance.dailyDataMng.isMente);
     }
+
+    [Fact]
+    public void SuspendedDailyMazeGoesOnAfterTheProgramStartsAgain()
+    {
+        BootDaily(true);
+        Do("day 261201;tap;tap*2;suspend");
+
+        string s = Restart();
+        Assert.Contains("LabelLevel: 261201\n", s);
+        Assert.Contains("you: cell (3,1) facing E", s);
+        s = Do("tap*2;swipe left;tap*2;swipe left;tap*4;wait 3");
+        Assert.Contains("Star3\n[ButtonRetry]\n[ButtonBack]\n", s);
+        Assert.Contains("TextTotalStars: 3\n", Do("quit;daily"));
+    }
 }

@@ -210,4 +210,40 @@ public class GameTests : Play
         Assert.False(animator.GetBool("flagOpen"));
         Assert.Equal(11, events);
     }
+
+    static string Part(string screen, string from, string to)
+    {
+        int i = screen.IndexOf(from);
+        return screen.Substring(i, screen.IndexOf(to, i) - i);
+    }
+
+    static float Timer(string screen)
+    {
+        string[] t = Part(screen, "LabelTimer: ", "\n").Substring(12).Split(':');
+        return int.Parse(t[0]) * 60 + float.Parse(t[1]);
+    }
+
+    [Fact]
+    public void SuspendedGameGoesOnAfterTheProgramStartsAgain()
+    {
+        Level(8);
+        Do("tap;tap*4;swipe left;tap*2;swipe right;tap*2;swipe right;tap*2;swipe left;tap*3;swipe left;tap*2;swipe left;tap");
+        Do("swipe right*2;tap;swipe right;tap*2;swipe right;tap*3;swipe right;tap*2;swipe left;tap*5;item ItemWarpp");
+        Do("swipe right*2;tap;swipe left;tap*3;swipe right;tap;swipe left;tap*2;swipe right;tap*2;item MarkerItem0");
+        Do("swipe right*2;tap*5;swipe right*2;tap*3;item ItemWarpq;swipe right;tap");
+        string before = Do("map;tap");
+        string map = Part(Do("map"), "map:", "ad:");
+        string suspended = Do("tap;suspend");
+
+        string s = Restart();
+        Assert.Contains("LabelLevel: Lv8", s);
+        Assert.Equal(Part(before, "item:", "[ButtonMap]"), Part(s, "item:", "[ButtonMap]"));
+        Assert.Contains("item: ItemWarpArrowQ (FlagBackBlue)\nitem: ItemWarpArrowP (FlagBackRed)\nitem: KeyItemk (KeyGreen)\n", s);
+        Assert.Contains("you: cell (4,9) facing S", s);
+        Assert.InRange(Timer(s) - Timer(suspended), 0, 1.5f);
+        Assert.Equal(map, Part(Do("map"), "map:", "ad:"));
+        Assert.Contains("you: cell (4,10) facing E", Do("tap;item ItemWarpArrowQ"));
+        Assert.Contains("you: cell (2,3) facing W", Do("item ItemWarpArrowP"));
+        Assert.Contains("you: cell (3,4) facing N", Do("swipe right*2;tap;swipe left;tap"));
+    }
 }

@@ -59,6 +59,14 @@ public class Play : World
         return screen;
     }
 
+    // suspend の後でプログラムをもう一度起動する
+    protected static string Restart()
+    {
+        Engine.Reset();
+        Host.Start();
+        return Host.Screen();
+    }
+
     protected static string Level(int n)
     {
         Boot("Result", "0000000000");

@@ -48,7 +48,6 @@ namespace UnityEngine
     {
         public float x, y, z, w;
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-        public static Quaternion identity { get { return new Quaternion(0, 0, 0, 1); } }
 
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
@@ -272,7 +271,6 @@ namespace UnityEngine
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
         public Animation animation { get { return GetComponent<Animation>(); } }
         public T GetComponent<T>() { return go.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return go.GetComponent(type); }
         public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
     }
 
@@ -555,9 +553,7 @@ namespace UnityEngine
         internal static void Reload() { prefs = null; }
         public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
         public static string GetString(string key, string defaultValue) { string s; return Prefs.TryGetValue(key, out s) ? s : defaultValue; }
-        public static string GetString(string key) { return GetString(key, string.Empty); }
         public static int GetInt(string key, int defaultValue) { return HasKey(key) ? int.Parse(Prefs[key], CultureInfo.InvariantCulture) : defaultValue; }
-        public static int GetInt(string key) { return GetInt(key, 0); }
         public static void SetString(string key, string value) { Prefs[key] = value; Save(); }
         public static void SetInt(string key, int value) { SetString(key, value.ToString(CultureInfo.InvariantCulture)); }
         public static void DeleteKey(string key) { Prefs.Remove(key); Save(); }

@@ -7,7 +7,7 @@ using UnityEngine;
 
 public class iTween : MonoBehaviour
 {
-    public enum EaseType { easeInOutCubic, linear }
+    public enum EaseType { easeInOutCubic }
 
     public static float fCameraFade;   // 0 clear .. 1 white
     static GameObject objCameraFade;

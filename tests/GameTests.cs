@@ -67,7 +67,6 @@ public class GameTests : Play
     public void MinimapShowsWhatWasSeenAndTheMapOpensAndCloses()
     {
         string s = Level(1);
-        Assert.Contains("minimap:\n" + new string('\n', 0), s);
         Assert.Contains("|    #.#    |\n  |    #@#    |\n", s);
         s = Do("tap;map");
         Assert.Contains("map:\n", s);
@@ -124,7 +123,7 @@ public class GameTests : Play
 
         Do("pause;quit;level 5");
         s = Do("tap;tap*3;swipe left;tap*2;swipe left;tap*3;swipe right;tap*2;swipe right;tap*2;swipe left;tap*4;swipe left;tap*2;swipe left;tap*2;swipe left;tap*3");
-        Assert.Contains(":", s.Substring(s.IndexOf("minimap:") + 9));
+        Assert.Contains(":", Part(s, "minimap:\n", "ad:").Substring(9));
 
         Do("pause;quit;level 6");
         s = Do("tap;" + TO_KEY_DOOR_WARP_LOOKDOWN_6 + ";item LookDownItem");

@@ -46,7 +46,10 @@ public static class Host
             case "year": Click(w[1]); break;
             case "day": Click(w[1]); break;
             case "dailyhome": Click("ButtonDailyHome"); break;
-            case "tap": EasyTouch.Touch(w.Length < 3 ? centre : new Vector2(float.Parse(w[1]), float.Parse(w[2])), w.Length < 3 ? centre : new Vector2(float.Parse(w[1]), float.Parse(w[2])), TAP_SECONDS); break;
+            case "tap":
+                Vector2 at = w.Length < 3 ? centre : new Vector2(float.Parse(w[1]), float.Parse(w[2]));
+                EasyTouch.Touch(at, at, TAP_SECONDS);
+                break;
             case "hold": EasyTouch.Touch(centre, centre, float.Parse(w[1])); break;
             case "swipe":
                 Vector2 d = w[1] == "up" ? new Vector2(0, 150) : w[1] == "down" ? new Vector2(0, -150) : w[1] == "left" ? new Vector2(-150, 0) : new Vector2(150, 0);

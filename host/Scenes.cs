@@ -16,7 +16,7 @@ public static class Scenes
     }
 
     // DataManager と SoundManager は一度だけ作ってシーンをまたいで残す
-    static void MakeManagers()
+    public static void MakeManagers()
     {
         if (UnityEngine.Object.FindObjectOfType(typeof(DataManager)) != null) return;
         GameObject dm = Make("DataManager", null);

@@ -177,7 +177,7 @@ public class GameTests : Play
         Assert.Contains("ad: button 640x100 at 0,0", s);
         Assert.Contains("ad: button 640x100 at 0,1036", Do("tap;pause"));
         Do("retry;pause;retry");
-        Do("tap;tap*2;swipe right;tap*6;swipe down;swipe left;tap*4;wait 3");
+        Do("tap;" + TUTORIAL + ";wait 3");
         Assert.Contains("[ad] interstitial", Engine.Log);
         Assert.Contains("ad: button 640x128 at 0,1008", Host.Screen());
         Assert.Contains("sound: Decide", Engine.Log);

@@ -3,8 +3,6 @@ using Xunit;
 // 仕事が頼る分かれ道
 public class RuleTests : Play
 {
-    const string TUTORIAL = "tap*2;swipe right;tap*6;swipe down;swipe left;tap*4";
-
     [Fact]
     public void StarsComeFromTheTimeAndTheLastLevelThanks()
     {

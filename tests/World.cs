@@ -22,23 +22,20 @@ public class World : IDisposable
         File.Delete(sPrefs);
     }
 
-    // DataManager の GameObject (host と同じ組み方)
+    // DataManager を host と同じに作る
     public static DataManager MakeDataManager()
     {
-        GameObject go = new GameObject("DataManager");
-        go.SetActive(false);
-        go.AddComponent<WebRequest>();
-        go.AddComponent<DailyMazeDataManager>();
-        DataManager dm = go.AddComponent<DataManager>();
-        go.SetActive(true);
+        Scenes.MakeManagers();
         Engine.Step();
-        return dm;
+        return DataManager.Instance;
     }
 }
 
 // host/ の画面とコマンドで遊ぶ
 public class Play : World
 {
+    protected const string TUTORIAL = "tap*2;swipe right;tap*6;swipe down;swipe left;tap*4";
+
     // 設定画面はないので prefs ファイルに書いてから起動する
     protected static string Boot(params string[] prefs)
     {

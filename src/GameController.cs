@@ -485,6 +485,8 @@ public class GameController : MonoBehaviour
           MakeMarker(float.Parse(dm.sItems[i+1]), float.Parse(dm.sItems[i+3]), key.Substring(8, 1));
         } else if (0<=key.IndexOf("SetFlag")) {
           MakeWarp(float.Parse(dm.sItems[i+1]), float.Parse(dm.sItems[i+3]), new Vector3(float.Parse(dm.sItems[i+4]), float.Parse(dm.sItems[i+5]), float.Parse(dm.sItems[i+6])), key.Substring(7, 1));
+        } else if (0<=key.IndexOf("Treasure")) {
+          InitTresure(float.Parse(dm.sItems[i+1]), float.Parse(dm.sItems[i+3]));
         }
       }
 

@@ -108,6 +108,15 @@ public class GameTests : Play
     }
 
     [Fact]
+    public void TreasureIsStillThereAfterTheProgramStartsAgain()
+    {
+        Level(7);
+        Do("tap;suspend");
+        Restart();
+        Assert.Contains("TBox", Do("tap*3;swipe left;tap*3;tap*2;swipe left;tap*2;swipe left;tap*2"));
+    }
+
+    [Fact]
     public void ItemsDashTimeStopMapAndLookDown()
     {
         Level(3);

@@ -19,7 +19,8 @@ public static class Host
         string line;
         while ((line = Console.ReadLine()) != null && line.Trim() != "exit")
         {
-            Console.Write(Command(line));
+            try { Console.Write(Command(line)); }
+            catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException) { Console.Write("bad command: " + line + "\n"); }
             if (line.Trim() == "suspend") break;
         }
     }
@@ -55,7 +56,7 @@ public static class Host
                 Vector2 d = w[1] == "up" ? new Vector2(0, 150) : w[1] == "down" ? new Vector2(0, -150) : w[1] == "left" ? new Vector2(-150, 0) : new Vector2(150, 0);
                 EasyTouch.Touch(centre, new Vector2(centre.x + d.x, centre.y + d.y), TAP_SECONDS);
                 break;
-            case "fwd": Click("ButtonForward"); break;
+            case "fwd": Press("ButtonForward", w.Length > 1 ? float.Parse(w[1]) : TAP_SECONDS); break;
             case "back": Click("ButtonBack"); break;
             case "left": Click("ButtonLeft"); break;
             case "right": Click("ButtonRight"); break;
@@ -91,6 +92,20 @@ public static class Host
             return;
         }
         Engine.Log.Add("no button " + path + " on the screen");
+    }
+
+    // 押したまま seconds 待って離す(NGUI の OnPress)
+    static void Press(string name, float seconds)
+    {
+        GameObject go = GameObject.Find(name);
+        if (go == null)
+        {
+            Engine.Log.Add("no button " + name + " on the screen");
+            return;
+        }
+        go.SendMessage("OnPress", true);
+        Run(seconds);
+        go.SendMessage("OnPress", false);
     }
 
     static void Run(float seconds)
@@ -161,7 +176,7 @@ public static class Host
     static readonly Dictionary<string, char> MAP_CHARS = new Dictionary<string, char>
     {
         { "road", '.' }, { "wall", '#' }, { "unknown", ' ' }, { "UnknownRoad", ':' }, { "red", 'r' }, { "blue", 'b' },
-        { "green", 'g' }, { "cyan", 'c' }, { "magenta", 'm' }, { "yellow", 'y' }, { "orange", 'o' }, { "gray", 'o' },
+        { "green", 'g' }, { "cyan", 'c' }, { "magenta", 'm' }, { "yellow", 'y' }, { "orange", 'o' }, { "gray", 'a' },
     };
 
     static void PrintGame(GameController gc, StringBuilder sb)

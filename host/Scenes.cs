@@ -158,7 +158,9 @@ public static class Scenes
         gc.objNGUIHelpTurn = Label("HelpTurn", ui, "Swipe left or right to turn").gameObject;
         gc.objNGUIHelpBack = Label("HelpBack", ui, "Swipe down to go back").gameObject;
         gc.objNGUIPanelCtrlButtons = Make("PanelCtrlButtons", ui);
-        Button("ButtonForward", gc.objNGUIPanelCtrlButtons.transform, player.PushCtrlBtnForwardPressed, player.PushCtrlBtnForwardReleased);
+        UIEventTrigger forward = Button("ButtonForward", gc.objNGUIPanelCtrlButtons.transform).gameObject.AddComponent<UIEventTrigger>();
+        EventDelegate.Add(forward.onPress, player.PushCtrlBtnForwardPressed);
+        EventDelegate.Add(forward.onRelease, player.PushCtrlBtnForwardReleased);
         Button("ButtonBack", gc.objNGUIPanelCtrlButtons.transform, player.PushCtrlBtnBack);
         Button("ButtonLeft", gc.objNGUIPanelCtrlButtons.transform, player.PushCtrlBtnTurnLeft);
         Button("ButtonRight", gc.objNGUIPanelCtrlButtons.transform, player.PushCtrlBtnTurnRight);

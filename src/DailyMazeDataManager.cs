@@ -130,13 +130,13 @@ public class DailyMazeDataManager : MonoBehaviour
             selectedYear,
             (string wwwtext) =>
             {
-                CallbackGetLevelDataList(wwwtext);
+                CallbackGetLevelDataList(year, wwwtext);
             }
         );
 
         return false;
     }
-    void CallbackGetLevelDataList(string wwwtext)
+    void CallbackGetLevelDataList(string year, string wwwtext)
     {
         JSONObject jObject = JudgeError(wwwtext);
         if (jObject == null)
@@ -155,7 +155,10 @@ public class DailyMazeDataManager : MonoBehaviour
                 );
             listData.Add(data);
         }
-        dicDailyMazeData.Add(selectedYear, listData);
+        dicDailyMazeData[year] = listData;
+        // 応答を待つ間に別の年が選ばれていたら読み込み中のまま
+        if (year != selectedYear)
+            return;
         isLoading = false;
         isLoaded = true;
     }

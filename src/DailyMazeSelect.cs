@@ -44,6 +44,11 @@ public class DailyMazeSelect : MonoBehaviour
                 AllocateComponents();
             }
         }
+        else if (!isLoading)
+        {
+            // 次回公開日は年データより後に届くことがある
+            textNextRelease.text = dataMng.dailyDataMng.NextReleaseDate();
+        }
     }
 
     public void Show()

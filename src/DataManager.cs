@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -76,11 +77,11 @@ public class DataManager : SingletonMonoBehaviour<DataManager>
         iCurrentLevel = int.Parse(datas[0]);
         state = int.Parse(datas[1]);
         bStop = datas[2] == "1";
-        fTime = float.Parse(datas[3]);
-        fDashRemaing = float.Parse(datas[4]);
-        fStopRemaing = float.Parse(datas[5]);
-        vPosition = new Vector3(float.Parse(datas[6]), float.Parse(datas[7]), float.Parse(datas[8]));
-        vAngles = new Vector3(float.Parse(datas[9]), float.Parse(datas[10]), float.Parse(datas[11]));
+        fTime = float.Parse(datas[3], CultureInfo.InvariantCulture);
+        fDashRemaing = float.Parse(datas[4], CultureInfo.InvariantCulture);
+        fStopRemaing = float.Parse(datas[5], CultureInfo.InvariantCulture);
+        vPosition = new Vector3(float.Parse(datas[6], CultureInfo.InvariantCulture), float.Parse(datas[7], CultureInfo.InvariantCulture), float.Parse(datas[8], CultureInfo.InvariantCulture));
+        vAngles = new Vector3(float.Parse(datas[9], CultureInfo.InvariantCulture), float.Parse(datas[10], CultureInfo.InvariantCulture), float.Parse(datas[11], CultureInfo.InvariantCulture));
         Array.Copy(datas, 12, itemStrings, 0, 15);
         sMarkingMap = datas[27];
         sItems = new string[(datas.Length - 28) / 8 * 8];

@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Threading;
 
 
 public class GameController : MonoBehaviour
@@ -456,7 +458,9 @@ public class GameController : MonoBehaviour
         } 
       }
 	  
-      //設置したアイテムを復元
+      //設置したアイテムを復元(保存と同じく小数点は "." で読む)
+      CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+      Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
       for (int i=0; i<dm.sItems.Length; i+=8) {
         string key = dm.sItems[i];
 		if (0<=key.IndexOf("ObjKey")) {
@@ -489,6 +493,7 @@ public class GameController : MonoBehaviour
           InitTresure(float.Parse(dm.sItems[i+1]), float.Parse(dm.sItems[i+3]));
         }
       }
+      Thread.CurrentThread.CurrentCulture = culture;
 
     }
 	
@@ -496,7 +501,7 @@ public class GameController : MonoBehaviour
 	dm.RemoveLoadData();
     dm.RemoveDailyMazeData();
     mapPopupPixelPrefab.gameObject.SetActive(false);
-    RefreshMap((int)objPlayer.transform.localEulerAngles.y, objPlayer.transform.localPosition.x, objPlayer.transform.localPosition.z);
+    RefreshMap(Mathf.RoundToInt(objPlayer.transform.localEulerAngles.y) % 360, objPlayer.transform.localPosition.x, objPlayer.transform.localPosition.z);
     ShowHelpLabel();
     objNGUIPanelCtrlButtons.SetActive(false);
 
@@ -1382,7 +1387,7 @@ public class GameController : MonoBehaviour
                     MarkMapUseItem(i, j);
                 }
             }
-            RefreshMap((int)objPlayer.transform.localEulerAngles.y, objPlayer.transform.localPosition.x, objPlayer.transform.localPosition.z);
+            RefreshMap(Mathf.RoundToInt(objPlayer.transform.localEulerAngles.y) % 360, objPlayer.transform.localPosition.x, objPlayer.transform.localPosition.z);
         }
     }
 
@@ -2455,7 +2460,7 @@ public class GameController : MonoBehaviour
 				    	mapPixels[j, i].spriteName = "yellow";
 					}
 					else if(mapData[iy-5+i,ix-5+j] == sMarkingOrange) {
-				    	mapPixels[j, i].spriteName = "gray";
+				    	mapPixels[j, i].spriteName = "orange";
 					}
                     else if (mapData[iy - 5 + i, ix - 5 + j] == sMarkUseItemRoad) {
                         mapPixels[j, i].spriteName = "UnknownRoad";
@@ -2827,7 +2832,7 @@ public class GameController : MonoBehaviour
 		  return;
 	    }
         if (bPause) { return; }
-        RefreshMapPopup((int)objPlayer.transform.localEulerAngles.y, objPlayer.transform.localPosition.x, objPlayer.transform.localPosition.z);
+        RefreshMapPopup(Mathf.RoundToInt(objPlayer.transform.localEulerAngles.y) % 360, objPlayer.transform.localPosition.x, objPlayer.transform.localPosition.z);
         bShowWideMap = true;
         mapButton.isEnabled = false;
         mapButton.gameObject.SetActive(false);
@@ -2935,6 +2940,9 @@ public class GameController : MonoBehaviour
       if ((state == GameState.READY) || (state == GameState.RESULT)) {
         return;
       }
+	    // 区切りの "," と混ざらないよう小数点は "." で書く
+	    CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+	    Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 	    string sSaveData = string.Empty;
 	    sSaveData = sSaveData + dm.iCurrentLevel + ",";
       int iState = 0;
@@ -2973,8 +2981,9 @@ public class GameController : MonoBehaviour
 	    sSaveData = sSaveData + sSaveMap + ',';
         string sItem = GetSetingItemsForString();
         sSaveData += sItem;
+        Thread.CurrentThread.CurrentCulture = culture;
         if (sSaveData.Substring(sSaveData.Length-1) == ",") {
-            sSaveData.Remove(sSaveData.Length-1);
+            sSaveData = sSaveData.Remove(sSaveData.Length-1);
         }
 
         dm.SaveGamePlayData(sSaveData);

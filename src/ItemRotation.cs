@@ -8,7 +8,7 @@ public class ItemRotation : MonoBehaviour {
 	
 	
 	void Update () {
-		this.transform.Rotate(transform.up, 120 * Time.deltaTime);
+		this.transform.Rotate(Vector3.up, 120 * Time.deltaTime);
 	}
 	
 }

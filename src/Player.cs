@@ -146,7 +146,7 @@ public class Player : MonoBehaviour
 			iFwdBtnCnt = 0;
 		}
 
-        int y = (int)transform.localEulerAngles.y;
+        int y = Mathf.RoundToInt(transform.localEulerAngles.y) % 360;
         float size = DataManager.Instance.BLOCK_SIZE;
         float x = transform.localPosition.x;
         float z = transform.localPosition.z;
@@ -234,7 +234,7 @@ public class Player : MonoBehaviour
 
 
 
-		gameControllerScript.RefreshMap((int)transform.localEulerAngles.y, transform.localPosition.x, transform.localPosition.z);
+		gameControllerScript.RefreshMap(Mathf.RoundToInt(transform.localEulerAngles.y) % 360, transform.localPosition.x, transform.localPosition.z);
 
         //goalかどうか
         if (gameControllerScript.CheckGoal())
@@ -283,7 +283,7 @@ public class Player : MonoBehaviour
 
         bMove = false;
 
-        int y = (int)transform.localEulerAngles.y;
+        int y = Mathf.RoundToInt(transform.localEulerAngles.y) % 360;
         float size = DataManager.Instance.BLOCK_SIZE;
         float x = transform.localPosition.x;
         float z = transform.localPosition.z;
@@ -357,7 +357,7 @@ public class Player : MonoBehaviour
         isMoving = false;
         bMove = false;
 
-        gameControllerScript.RefreshMap((int)transform.localEulerAngles.y, transform.localPosition.x, transform.localPosition.z);
+        gameControllerScript.RefreshMap(Mathf.RoundToInt(transform.localEulerAngles.y) % 360, transform.localPosition.x, transform.localPosition.z);
 
         //goalかどうか
         if (gameControllerScript.CheckGoal())
@@ -413,10 +413,10 @@ public class Player : MonoBehaviour
 	        switch (swipeType)
 	        {
 	            case EasyTouch.SwipeType.Left:
-	                tempRota.y = (int)tempRota.y - 90f;
+	                tempRota.y = Mathf.RoundToInt(tempRota.y) - 90f;
 	                break;
 	            case EasyTouch.SwipeType.Right:
-	                tempRota.y = (int)tempRota.y + 90f;
+	                tempRota.y = Mathf.RoundToInt(tempRota.y) + 90f;
 	                break;
 	            case EasyTouch.SwipeType.Up:
 	                //move
@@ -439,10 +439,10 @@ public class Player : MonoBehaviour
 	        switch (swipeType)
 	        {
 	            case EasyTouch.SwipeType.Left:
-	                tempRota.y = (int)tempRota.y + 90f;
+	                tempRota.y = Mathf.RoundToInt(tempRota.y) + 90f;
 	                break;
 	            case EasyTouch.SwipeType.Right:
-	                tempRota.y = (int)tempRota.y - 90f;
+	                tempRota.y = Mathf.RoundToInt(tempRota.y) - 90f;
 	                break;
 	            case EasyTouch.SwipeType.Up:
 	                //move
@@ -487,7 +487,7 @@ public class Player : MonoBehaviour
         swipeType = EasyTouch.SwipeType.None;
         isMoving = false;
 
-		gameControllerScript.RefreshMap((int)transform.localEulerAngles.y, transform.localPosition.x, transform.localPosition.z);
+		gameControllerScript.RefreshMap(Mathf.RoundToInt(transform.localEulerAngles.y) % 360, transform.localPosition.x, transform.localPosition.z);
     }
 
     public void Warp(Vector3 toPosition)
@@ -637,7 +637,7 @@ public class Player : MonoBehaviour
 
         CheckRotate();
 
-        gameControllerScript.RefreshMap((int)transform.localEulerAngles.y, transform.localPosition.x, transform.localPosition.z);
+        gameControllerScript.RefreshMap(Mathf.RoundToInt(transform.localEulerAngles.y) % 360, transform.localPosition.x, transform.localPosition.z);
 
         //フラグ戻す
         bWarpAnim1Move = false;
@@ -706,7 +706,7 @@ public class Player : MonoBehaviour
     {
         SoundManager.Instance.PlaySE(SoundManager.SEName.COL);
 
-        int y = (int)transform.localEulerAngles.y;
+        int y = Mathf.RoundToInt(transform.localEulerAngles.y) % 360;
 
         switch (y)
         {
@@ -764,7 +764,7 @@ public class Player : MonoBehaviour
 
     void ForwardWallAnim2(float before)
     {
-        int y = (int)transform.localEulerAngles.y;
+        int y = Mathf.RoundToInt(transform.localEulerAngles.y) % 360;
 
         switch (y)
         {
@@ -825,7 +825,7 @@ public class Player : MonoBehaviour
     {
         SoundManager.Instance.PlaySE(SoundManager.SEName.COL);
 
-        int y = (int)transform.localEulerAngles.y;
+        int y = Mathf.RoundToInt(transform.localEulerAngles.y) % 360;
 
         switch (y)
         {
@@ -882,7 +882,7 @@ public class Player : MonoBehaviour
     void BackWallAnim2(float before)
     {
 
-        int y = (int)transform.localEulerAngles.y;
+        int y = Mathf.RoundToInt(transform.localEulerAngles.y) % 360;
 
         switch (y)
         {
@@ -1169,6 +1169,7 @@ public class Player : MonoBehaviour
 		{
 	        bMove = false;
 	        bTurn = true;
+	        swipeType = EasyTouch.SwipeType.None;
 		}
 	}
 

@@ -33,17 +33,19 @@ public class WebRequest : MonoBehaviour
 
     IEnumerator Get(string path, Action<string> callback)
     {
-        WWW www = new WWW(sBaseUrl + path);
-        yield return www;
+        using (WWW www = new WWW(sBaseUrl + path))
+        {
+            yield return www;
 
-        if (www.error != null)
-        {
-            Debug.Log("WebRequest error:" + www.error);
-            callback(string.Empty);
-        }
-        else
-        {
-            callback(www.text);
+            if (www.error != null)
+            {
+                Debug.Log("WebRequest error:" + www.error);
+                callback(string.Empty);
+            }
+            else
+            {
+                callback(www.text);
+            }
         }
     }
 }

@@ -103,6 +103,14 @@ public class UIButton : MonoBehaviour
     }
 }
 
+public class UIEventTrigger : MonoBehaviour
+{
+    public List<EventDelegate> onPress = new List<EventDelegate>();
+    public List<EventDelegate> onRelease = new List<EventDelegate>();
+
+    void OnPress(bool isPressed) { EventDelegate.Execute(isPressed ? onPress : onRelease); }
+}
+
 public class UITweener : MonoBehaviour
 {
     public float duration = 0.5f;

@@ -120,6 +120,7 @@ namespace UnityEngine
     public static class Mathf
     {
         public static int FloorToInt(float f) { return (int)Math.Floor(f); }
+        public static int RoundToInt(float f) { return (int)Math.Round(f); }
     }
 
     public static class Time
@@ -560,7 +561,7 @@ namespace UnityEngine
         public static void Save() { System.IO.File.WriteAllText(File, JsonSerializer.Serialize(Prefs)); }
     }
 
-    public class WWW
+    public class WWW : IDisposable
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         readonly Task<HttpResponseMessage> task;
@@ -585,6 +586,7 @@ namespace UnityEngine
         }
         public string text { get { return isDone && sText != null ? sText : string.Empty; } }
         public string error { get { return isDone ? sError : null; } }
+        public void Dispose() { if (task.IsCompletedSuccessfully) task.Result.Dispose(); }
     }
 
     // Unity の代わりにフレームを進める(host/ とテストが使う)

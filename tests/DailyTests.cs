@@ -41,6 +41,10 @@ public class DailyTests : Play
         Assert.Contains("TextNextRelease: 2099/01/01\nTextTotalStars: 0\n", s);
         Assert.Contains("Year: 2026\nimage: ImageBar\nYear: 2025\n", s);
         Assert.Contains("Day: 261201 2026-12-01 7x7\nDay: 261115 2026-11-15 9x9\nDay: 260110 2026-01-10 7x7\n", s);
+        // 2025 の応答が届く前に 2026 を押し直す
+        DailyMazeSelect select = (DailyMazeSelect)UnityEngine.Object.FindObjectOfType(typeof(DailyMazeSelect));
+        select.OnClickYearButton("2025");
+        select.OnClickYearButton("2026");
         s = Do("year 2025");
         Assert.Contains("Year: 2026\nYear: 2025\nimage: ImageBar\n", s);
         Assert.Contains("Day: 251224 2025-12-24 7x7\nDay: 250505 2025-05-05 7x7\n", s);

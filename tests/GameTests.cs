@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -57,7 +58,16 @@ public class GameTests : Play
         Assert.Contains("you: cell (4,1) facing E", s);
         Assert.Contains("log: sound: COL", s);
         Assert.Contains("you: cell (3,1) facing E", Do("swipe down"));
+        // 向きが 90 度の倍数より少し小さく読めても進み、壁に当たり、格子の向きに回る
+        Transform player = GameObject.Find("Player").transform;
+        System.Action skew = () => player.localEulerAngles = new Vector3(0, 89.99f, 0);
+        skew();
+        Assert.Contains("you: cell (4,1) facing E", Do("tap"));
+        skew();
+        Assert.Contains("you: cell (3,1) facing E", Do("tap;swipe down"));
+        skew();
         Assert.Contains("you: cell (3,1) facing N", Do("swipe left"));
+        Assert.Equal(0, player.localEulerAngles.y);
         s = Do("tap");
         Assert.Contains("you: cell (3,1) facing N", s);
         Assert.Contains("log: sound: COL", s);
@@ -241,9 +251,12 @@ public class GameTests : Play
         Do("swipe right*2;tap*5;swipe right*2;tap*3;item ItemWarpq;swipe right;tap");
         string before = Do("map;tap");
         string map = Part(Do("map"), "map:", "ad:");
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");  // 小数点が "," の端末
         string suspended = Do("tap;suspend");
 
         string s = Restart();
+        CultureInfo.CurrentCulture = culture;
         Assert.Contains("LabelLevel: Lv8", s);
         Assert.Equal(Part(before, "item:", "[ButtonMap]"), Part(s, "item:", "[ButtonMap]"));
         Assert.Contains("item: ItemWarpArrowQ (FlagBackBlue)\nitem: ItemWarpArrowP (FlagBackRed)\nitem: KeyItemk (KeyGreen)\n", s);

@@ -43,6 +43,7 @@ public class RuleTests : Play
         Assert.Contains("you: cell (1,3) facing N", Do("fwd;fwd"));
         Assert.Contains("you: cell (1,2) facing E", Do("back;right"));
         Assert.Contains("you: cell (1,2) facing N", Do("left"));
+        Assert.Contains("you: cell (6,3) facing E", Do("fwd;right;fwd 1"));
     }
 
     [Theory]

@@ -1,8 +1,8 @@
-using UnityEngine; using System.Collections; using System.Collections.Generic;
+using UnityEngine; using System.Collections.Generic;
 
 public class DoorController : MonoBehaviour
 {
-	private static Dictionary<string, int> aem = new Dictionary<string, int>()
+	private static Dictionary<string, int> dicDoorNo = new Dictionary<string, int>()
 	{
 		{ "H", 0 },
 		{ "I", 1 },

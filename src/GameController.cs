@@ -433,7 +433,7 @@ public class GameController : MonoBehaviour
 			}
 
       // 配置するアイテムを復元
-      for (int i=0; i<15; i++) {
+      for (int i=0; i<iItemCount; i++) {
         string sDat = dm.itemStrings[i];
         if (sDat == "-") {
           items[i]=null;
@@ -758,10 +758,10 @@ public class GameController : MonoBehaviour
       m = (dm.iCurrentLevel / matFloor.Length) % matFloor.Length;
     }
     objFloor.transform.renderer.material = matFloor[m];
-    Vector3 playerPosition = objFloor.transform.localPosition;
-    playerPosition.x = v2FloorCenter.x;
-    playerPosition.z = v2FloorCenter.y;
-    objFloor.transform.localPosition = playerPosition;
+    Vector3 floorPosition = objFloor.transform.localPosition;
+    floorPosition.x = v2FloorCenter.x;
+    floorPosition.z = v2FloorCenter.y;
+    objFloor.transform.localPosition = floorPosition;
   }
   
   private void InitPlayer(float fX, float fZ, float fAngle)
@@ -814,30 +814,30 @@ public class GameController : MonoBehaviour
           idx = 5;
           break;
     }
-    GameObject obj_1wwll = Instantiate(prefabOneWayWarpIn[idx]) as GameObject;
-    obj_1wwll.transform.parent = objMazeBase.transform;
-    obj_1wwll.transform.localPosition = new Vector3(fX, dm.BLOCK_SIZE_2, fZ);
-    objOneWayWarpIn[s] = obj_1wwll;
+    GameObject obj1wwIn = Instantiate(prefabOneWayWarpIn[idx]) as GameObject;
+    obj1wwIn.transform.parent = objMazeBase.transform;
+    obj1wwIn.transform.localPosition = new Vector3(fX, dm.BLOCK_SIZE_2, fZ);
+    objOneWayWarpIn[s] = obj1wwIn;
   }
 
   private void InitOneWayWarpOut(string s, float fX, float fZ)
   {
-    GameObject obj_1wwl = Instantiate(prefabOneWayWarpOut) as GameObject;
-    obj_1wwl.transform.parent = objMazeBase.transform;
-    obj_1wwl.transform.localPosition = new Vector3(fX, dm.BLOCK_SIZE_2, fZ);   
-    objOneWayWarpOut[s] = obj_1wwl;
+    GameObject obj1wwOut = Instantiate(prefabOneWayWarpOut) as GameObject;
+    obj1wwOut.transform.parent = objMazeBase.transform;
+    obj1wwOut.transform.localPosition = new Vector3(fX, dm.BLOCK_SIZE_2, fZ);   
+    objOneWayWarpOut[s] = obj1wwOut;
   }
 
   private void InitKey(string s, float fX, float fZ)
   {
-    GameObject objWall = Instantiate(prefabKey) as GameObject;
-    objWall.transform.parent = objMazeBase.transform;
-    objWall.transform.localPosition = new Vector3(fX, dm.BLOCK_SIZE_2, fZ);   
-    objKeys[s] = objWall;
+    GameObject objKey = Instantiate(prefabKey) as GameObject;
+    objKey.transform.parent = objMazeBase.transform;
+    objKey.transform.localPosition = new Vector3(fX, dm.BLOCK_SIZE_2, fZ);   
+    objKeys[s] = objKey;
     // Material
-    Transform objKeyHand = objWall.transform.FindChild("Quad1");
-    Transform objKeyFootguard = objWall.transform.FindChild("Quad2");
-    objWall.name = "ObjKey" + s;
+    Transform objKeyHand = objKey.transform.FindChild("Quad1");
+    Transform objKeyFootguard = objKey.transform.FindChild("Quad2");
+    objKey.name = "ObjKey" + s;
     Material mat = null;
     switch(s)
     {
@@ -939,7 +939,6 @@ public class GameController : MonoBehaviour
     mark1.renderer.material = mat;
     mark2.renderer.material = mat;
     
-    bool isRotate = false;
     int ix;
     int iy;
     GetMapPositionFromPosition(fX, fZ, out ix, out iy);
@@ -1359,7 +1358,6 @@ public class GameController : MonoBehaviour
 	pPosition.y = 0;
 	float dist = Vector3.Distance(dPosition, pPosition);
 	if (dist == 0.0f) {
-		Player scriptPlayer = objPlayer.GetComponent<Player>();
 		Destroy(objTimeStop);
         bUseStopItem = true;
         GameObject objItem = Instantiate(prefabItemTimeStop) as GameObject;
@@ -1380,7 +1378,6 @@ public class GameController : MonoBehaviour
         float dist = Vector3.Distance(dPosition, pPosition);
         if (dist == 0.0f) {
             SoundManager.Instance.PlaySE(6);
-            Player scriptPlayer = objPlayer.GetComponent<Player>();
             Destroy(objMakeMap);
             for (int j = 0; j < iCol; j++) {
                 for (int i = 0; i < iCol; i++) {

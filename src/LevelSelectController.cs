@@ -77,8 +77,8 @@ public class LevelSelectController : MonoBehaviour {
 			switch (result) {
 			case "-":
 				// 無効化
-				GameObject gameLabel = gameobjButtonLevel.transform.FindChild("Button").gameObject;
-				UIButton uiButton = gameLabel.GetComponent<UIButton>();
+				GameObject gameButton = gameobjButtonLevel.transform.FindChild("Button").gameObject;
+				UIButton uiButton = gameButton.GetComponent<UIButton>();
 				uiButton.isEnabled = false;
 				break;
 

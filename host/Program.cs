@@ -183,7 +183,7 @@ public static class Host
     {
         Transform p = gc.objPlayer.transform;
         int facing = (int)p.localEulerAngles.y;
-        sb.Append("you: cell (" + (int)(p.localPosition.x / 10) + "," + (int)(p.localPosition.z / 10) + ") facing " + "NESW"[(facing + 45) % 360 / 90]
+        sb.Append("you: cell (" + (int)(p.localPosition.x / DataManager.Instance.BLOCK_SIZE) + "," + (int)(p.localPosition.z / DataManager.Instance.BLOCK_SIZE) + ") facing " + "NESW"[(facing + 45) % 360 / 90]
             + (p.localEulerAngles.x == 90 ? " looking down" : "") + (iTween.fCameraFade > 0 ? " white " + iTween.fCameraFade : "") + "\n");
         if (gc.widgetMiniMap.gameObject.activeInHierarchy) sb.Append(Grid(gc.mapPixels, 11, 5, 5, "minimap"));
         if (gc.mapPop.transform.localScale.x > 0)

@@ -176,7 +176,7 @@ public static class Host
     static readonly Dictionary<string, char> MAP_CHARS = new Dictionary<string, char>
     {
         { "road", '.' }, { "wall", '#' }, { "unknown", ' ' }, { "UnknownRoad", ':' }, { "red", 'r' }, { "blue", 'b' },
-        { "green", 'g' }, { "cyan", 'c' }, { "magenta", 'm' }, { "yellow", 'y' }, { "orange", 'o' }, { "gray", 'a' },
+        { "green", 'g' }, { "cyan", 'c' }, { "magenta", 'm' }, { "yellow", 'y' }, { "orange", 'o' },
     };
 
     static void PrintGame(GameController gc, StringBuilder sb)
